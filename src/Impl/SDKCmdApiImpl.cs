@@ -205,14 +205,14 @@ namespace Prironor.Api.CmdApi.Impl
                 unsafe
                 {
                     fixed (byte* p = req.ExtraParam)
-                        pReq_1.SetTriggerParamByCopy(req.ExtraParamLen, p);
+                        pReq_1.SetExecuteParamByCopy(req.ExtraParamLen, p);
                 }
             }
             else
             {
                 unsafe
                 {
-                    pReq_1.SetTriggerParamByCopy(0, null);
+                    pReq_1.SetExecuteParamByCopy(0, null);
                 }
             }
             if (req.TriggerExtraParamLen > 0 && req.TriggerExtraParam != null)
