@@ -93,7 +93,7 @@ namespace Stubs
                     new Thread(() => Serve(s)) { IsBackground = true }.Start();
                 }
             }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
             {
             }
         }
