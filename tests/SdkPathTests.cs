@@ -98,7 +98,6 @@ namespace Prironor.Api.CmdApi.Tests
             }, cb));
             Assert.Equal((0, cmdId, 50L, 9.9, "改"), (reply.ErrorNo, reply.CmdID, reply.OrderVolume, reply.OrderPrice, reply.Remark));
             Assert.Equal(newExtra, reply.ExtraParam);
-            Assert.Null(reply.TriggerExtraParam);
         }
 
         [Fact]

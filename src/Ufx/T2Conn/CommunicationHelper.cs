@@ -68,11 +68,11 @@ namespace Prironor.Api.Ufx.T2Conn
             T2Connection conn = m_conn;
             if (conn == null || !conn.IsConnected)
                 return -1;
-            string packetId = m_callbacks.GetDlgID().ToString();
-            m_callbacks.AddOnReceivedCallbackHandler(packetId, onRow);
-            if (conn.Send(function, int.Parse(packetId), fields))
+            int packetId = m_callbacks.GetDlgID();
+            m_callbacks.AddOnReceivedCallbackHandler(packetId.ToString(), onRow);
+            if (conn.Send(function, packetId, fields))
                 return 0;
-            m_callbacks.GetOnReceivedCallbackHandler(packetId, true);
+            m_callbacks.GetOnReceivedCallbackHandler(packetId.ToString(), true);
             return -1;
         }
 
