@@ -216,7 +216,7 @@ namespace Stubs
                             changed["AccountID"] = s.Account;
                         changed["CmdRunStatus"] = "0";
                         changed["OrderDate"] = DateTime.Now.ToString("yyyyMMdd");
-                        changed["OrderTime"] = changed["UpdateTime"] = DateTime.Now.ToString("HHmmss");
+                        changed["OrderTime"] = DateTime.Now.ToString("HHmmss");
                         commands[cmdId] = changed;
                         newOrder = new Dictionary<string, string>();
                         foreach (string name in OrderFields)
