@@ -116,6 +116,7 @@ namespace Prironor.Api.CmdApi.Tests
         public void QueryGivesARowACommandAndFlagsOnlyTheLast()
         {
             ClientCmdApi api = Connect();
+            Assert.Equal(0, One<TradeCmd>(cb => api.ReqQryTradeCmd(new ReqQryTradeCmdFeild(), cb)).CmdId);
             Create(api);
             Create(api);
             Create(api);
@@ -131,6 +132,7 @@ namespace Prironor.Api.CmdApi.Tests
         public void QueryOrdersGivesTheCommandsOrder()
         {
             ClientCmdApi api = Connect();
+            Assert.Equal(0, One<TradeCmdOrder>(cb => api.ReqQryTradeCmdOrder(new ReqQryTradeCmdOrderFeild(), cb)).CmdID);
             Create(api);
             int cmdId = Create(api, 700).CmdId;
             TradeCmdOrder order = One<TradeCmdOrder>(cb => api.ReqQryTradeCmdOrder(new ReqQryTradeCmdOrderFeild { CmdID = cmdId }, cb));
@@ -164,6 +166,7 @@ namespace Prironor.Api.CmdApi.Tests
             front.Server.Start(front.Address);
             WaitFor(() => connects.Count == 2);
             Assert.Equal(0, Create(api).ErrorNo);
+            Assert.Equal(0, api.Init());
         }
     }
 }

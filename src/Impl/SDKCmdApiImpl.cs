@@ -84,7 +84,7 @@ namespace Prironor.Api.CmdApi.Impl
                 return iRet;
             }
             // Blocks up to 5000 ms for OnFrontConnected or OnFrontDisconnected to set the event.
-            // On connect fErrorCode is still 0, so Init returns 0; on disconnect it returns the
+            // On connect fErrorCode is reset to 0, so Init returns 0; on disconnect it returns the
             // code that callback stored. A timeout returns -1.
             if (autoResetEvent.WaitOne(5000))
             {
@@ -301,6 +301,8 @@ namespace Prironor.Api.CmdApi.Impl
                 });
 
             }
+            // A connect clears the code of an earlier disconnect, so a waiting Init returns 0.
+            fErrorCode = 0;
             // This must stay the last step. Init is blocked on this event, and setting it earlier
             // would let Init return before the login request and the OnConnected notification have
             // been issued.
@@ -480,11 +482,15 @@ namespace Prironor.Api.CmdApi.Impl
                 // gets bIsLast.
                 if (pRspInfo.ErrorID == 0)
                 {
-                    // This return skips the callback for a successful row with no body. If that
-                    // row is the last one, the caller is not told the query has finished, even
-                    // though the handler was already removed above.
+                    // A successful row with no body, as with an empty result, is skipped; if it is
+                    // the last one, the callback still gets an empty result, so the caller learns
+                    // the query has finished.
                     if (pRspQryCmd == null)
+                    {
+                        if (bIsLast)
+                            action(result, bIsLast);
                         return;
+                    }
                     result.IsServer = true;
                     result.CmdId = pRspQryCmd.CmdID;
                     result.EntrustCode = pRspQryCmd.InstrumentID;
@@ -555,10 +561,13 @@ namespace Prironor.Api.CmdApi.Impl
                 TradeCmdOrder result = new TradeCmdOrder();
                 if (pRspInfo.ErrorID == 0)
                 {
-                    // A successful reply without an order body returns without calling back, as in
-                    // OnRspQryCmd.
+                    // A successful reply without an order body is handled as in OnRspQryCmd.
                     if (pRspQryCmdOrder == null)
+                    {
+                        if (bIsLast)
+                            action(result, bIsLast);
                         return;
+                    }
                     result.ExchangeID = pRspQryCmdOrder.ExchangeID;
                     result.InstrumentID = pRspQryCmdOrder.InstrumentID;
                     result.OrderSysID = pRspQryCmdOrder.OrderSysID;
