@@ -59,7 +59,7 @@ for (int page = 1; ; page++)
 {
     string last = position;
     Call($"ReqQryTradeCmd (page {page}, ReqNum 1, PositionStr \"{position}\")", () => ufx.ReqQryTradeCmd(new ReqQryTradeCmdFeild { UserID = ufxUser.AccountID, ReqNum = 1, PositionStr = position },
-        (c, isLast) => { position = c.CmdId.ToString(); Reply<TradeCmd>("TradeCmd")(c, isLast); }), 1000);
+        (c, isLast) => { if (c.CmdId != 0) position = c.CmdId.ToString(); Reply<TradeCmd>("TradeCmd")(c, isLast); }), 1000);
     if (position == last) break;
 }
 Call("ReqActionTradeCmd (unknown CmdID 99)", () => ufx.ReqActionTradeCmd(new ReqActionTradeCmdFeild { UserID = ufxUser.AccountID, CmdID = 99, OrderVolume = 1 }, Reply<RspActionTradeCmdFeild>("RspActionTradeCmdFeild")));
@@ -93,6 +93,7 @@ front.Stop();
 Thread.Sleep(500);
 front.Start(address);
 Thread.Sleep(1000);
+Console.WriteLine($"Init after the reconnect -> {api.Init()}");
 Console.WriteLine("second Init on the same instance");
 mgr.Init(user, new ServerConfig { IP = address }, onConnected);
 Console.WriteLine($"same instance: {ReferenceEquals(api, mgr.GetCmdApi())}");

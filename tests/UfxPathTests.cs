@@ -91,6 +91,7 @@ namespace Prironor.Api.CmdApi.Tests
             TradeCmd second = First("1");
             Assert.Equal((2, 200L, Account), (second.CmdId, second.EntrustAmount, second.UserID));
             Assert.Equal(new byte[] { 5, 6 }, second.ExtraParam);
+            Assert.Equal(0, First("3").CmdId);
             var all = Of<TradeCmd>(cb => api.ReqQryTradeCmd(new ReqQryTradeCmdFeild { UserID = Account }, cb));
             Assert.Equal(new[] { (1, false), (2, false), (3, true) }, all.Select(r => (r.Row.CmdId, r.IsLast)));
         }
@@ -108,6 +109,32 @@ namespace Prironor.Api.CmdApi.Tests
             front.Server.Start(front.Address);
             WaitFor(() => events.Contains(ApiStatus.Connected));
             Assert.Equal(0, Create().ErrorNo);
+        }
+
+        private sealed class Waiting : ClientCmdApiImpl
+        {
+            public Waiting(ServerConfig server) : base(new UserBase { AccountID = Account, Password = "secret" }, server) { }
+
+            public bool InitDone() => WaitEvent.WaitOne(5000);
+        }
+
+        [Fact]
+        public void InitEndsOnAMissingAddressAndSubscribesWhenTheServerComesLate()
+        {
+            Waiting noAddress = new Waiting(new ServerConfig());
+            Assert.Equal(0, noAddress.Init());
+            Assert.True(noAddress.InitDone());
+            Assert.Equal(-1, noAddress.ReqQryTradeCmd(new ReqQryTradeCmdFeild(), (c, last) => { }));
+
+            front.Server.Stop();
+            ServerConfig server = new ServerConfig();
+            server.Params[UfxServerConfig.ServerAddress] = front.Address;
+            Waiting late = new Waiting(server);
+            Assert.Equal(0, late.Init());
+            Assert.True(late.InitDone());
+            front.Server.Start(front.Address);
+            WaitFor(() => late.Subscribe(pushes.Enqueue, null, null) == 0);
+            late.Release();
         }
 
         [Fact]

@@ -53,16 +53,16 @@ namespace Prironor.Api.CmdApi.Impl
                 Task.Factory.StartNew(()=>
                 {
                     UfxServerConfig cfg = new UfxServerConfig();
-                    // A null _server makes the foreach throw inside the task, so the exception
-                    // stays on the task and WaitEvent is never set.
+                    // A null _server makes the foreach throw inside the task; the continuation
+                    // below logs the exception and sets WaitEvent.
                     foreach(var pair in _server?.Params)
                     {
                         cfg.AddParams(pair.Key, pair.Value);
                     }
 
                     T2Comm = T2Factory.Instance().GetT2Comm("SYNUFXV6", cfg);
-                    // The subscriber is created only if the connection is up at this point; if it
-                    // connects later, T2Suber stays null and Subscribe returns -1.
+                    // The subscriber is created here if the connection is up at this point, else
+                    // by OnT2Connect once it connects.
                     if(T2Comm.IsConnected())
                     {
                         T2Suber = new SubscriberHelper(T2Comm);
@@ -84,7 +84,12 @@ namespace Prironor.Api.CmdApi.Impl
 
                     //初始化成功
                     WaitEvent.Set();
-                });
+                }).ContinueWith(task =>
+                {
+                    //初始化失败
+                    Prironor.Log.NLogger.LogBusiError("Init", task.Exception.InnerException.Message);
+                    WaitEvent.Set();
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             return 0;
         }
@@ -94,10 +99,9 @@ namespace Prironor.Api.CmdApi.Impl
         /// </summary>
         public override int Release()
         {
-            // T2Suber is not cleared here, so a later Subscribe can still use the subscriber built
-            // on the released connection.
             T2Comm?.Release();
             T2Comm = null;
+            T2Suber = null;
             return 0;
         }
 
@@ -201,6 +205,11 @@ namespace Prironor.Api.CmdApi.Impl
         /// </summary>
         private void OnT2Connect()
         {
+            if (T2Suber == null)
+            {
+                T2Suber = new SubscriberHelper(T2Comm);
+                T2Suber.InitSubscriber(T2Comm.GetT2Name());
+            }
             OnConnectEvent?.Invoke(new ConnectStatus()
             {
                 api = this,
@@ -241,7 +250,7 @@ namespace Prironor.Api.CmdApi.Impl
         public override int Subscribe(Action<TradeCmd> cmdRtn, Action<TradeCmdOrder> cmdOrderRtn, Action<TradeCmd, char, string> cmdRiskRtn)
         {
             // Returns -1 when the subscriber was never created, for example when Init has not
-            // finished or the server was not connected when Init's task checked.
+            // finished or the server has not connected yet.
             if (T2Suber == null)
             {
                 return -1;

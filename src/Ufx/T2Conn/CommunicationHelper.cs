@@ -84,8 +84,9 @@ namespace Prironor.Api.Ufx.T2Conn
         private void OnReply(int packetId, Dictionary<string, string> row, bool isLast)
         {
             Action<Dictionary<string, string>, bool> onRow = m_callbacks.GetOnReceivedCallbackHandler(packetId.ToString(), isLast) as Action<Dictionary<string, string>, bool>;
-            if (row != null)
-                onRow?.Invoke(row, isLast);
+            // 无行的应答（如查询结果为空）以一个空行结束，调用方由此得知应答已完
+            if (row != null || isLast)
+                onRow?.Invoke(row ?? new Dictionary<string, string>(), isLast);
         }
     }
 }
