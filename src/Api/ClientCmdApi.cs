@@ -61,29 +61,29 @@ namespace Prironor.Api.CmdApi.Api
 				// publishes it only if the field still holds the list it started from; if another
 				// thread swapped it first, the loop retries with the newer list, so no concurrent
 				// subscription is lost.
-				Action<ConnectStatus> action = this.connected;
+				Action<ConnectStatus> observed = this.connected;
 				do
 				{
-					current = action;
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Combine(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.connected, action2, current);
+					current = observed;
+					Action<ConnectStatus> combined = (Action<ConnectStatus>)Delegate.Combine(current, value);
+					observed = Interlocked.CompareExchange(ref this.connected, combined, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
 				Action<ConnectStatus> current;
-				Action<ConnectStatus> action = this.connected;
+				Action<ConnectStatus> observed = this.connected;
 				do
 				{
-					current = action;
+					current = observed;
 					// Removing a handler that was never added returns the list unchanged, so the
 					// exchange succeeds and the loop ends without error.
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Remove(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.connected, action2, current);
+					Action<ConnectStatus> remaining = (Action<ConnectStatus>)Delegate.Remove(current, value);
+					observed = Interlocked.CompareExchange(ref this.connected, remaining, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 		}
 
@@ -93,27 +93,27 @@ namespace Prironor.Api.CmdApi.Api
 			add
 			{
 				Action<ConnectStatus> current;
-				Action<ConnectStatus> action = this.disconnected;
+				Action<ConnectStatus> observed = this.disconnected;
 				do
 				{
-					current = action;
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Combine(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.disconnected, action2, current);
+					current = observed;
+					Action<ConnectStatus> combined = (Action<ConnectStatus>)Delegate.Combine(current, value);
+					observed = Interlocked.CompareExchange(ref this.disconnected, combined, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
 				Action<ConnectStatus> current;
-				Action<ConnectStatus> action = this.disconnected;
+				Action<ConnectStatus> observed = this.disconnected;
 				do
 				{
-					current = action;
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Remove(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.disconnected, action2, current);
+					current = observed;
+					Action<ConnectStatus> remaining = (Action<ConnectStatus>)Delegate.Remove(current, value);
+					observed = Interlocked.CompareExchange(ref this.disconnected, remaining, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 		}
 
@@ -123,27 +123,27 @@ namespace Prironor.Api.CmdApi.Api
 			add
 			{
 				Action<ConnectStatus> current;
-				Action<ConnectStatus> action = this.heartCalled;
+				Action<ConnectStatus> observed = this.heartCalled;
 				do
 				{
-					current = action;
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Combine(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.heartCalled, action2, current);
+					current = observed;
+					Action<ConnectStatus> combined = (Action<ConnectStatus>)Delegate.Combine(current, value);
+					observed = Interlocked.CompareExchange(ref this.heartCalled, combined, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
 				Action<ConnectStatus> current;
-				Action<ConnectStatus> action = this.heartCalled;
+				Action<ConnectStatus> observed = this.heartCalled;
 				do
 				{
-					current = action;
-					Action<ConnectStatus> action2 = (Action<ConnectStatus>)Delegate.Remove(current, value);
-					action = Interlocked.CompareExchange<Action<ConnectStatus>>(ref this.heartCalled, action2, current);
+					current = observed;
+					Action<ConnectStatus> remaining = (Action<ConnectStatus>)Delegate.Remove(current, value);
+					observed = Interlocked.CompareExchange(ref this.heartCalled, remaining, current);
 				}
-				while (action != current);
+				while (observed != current);
 			}
 		}
 

@@ -114,29 +114,29 @@ namespace Prironor.Api.CmdApi.Impl
             // between read and swap, so concurrent subscribers are not lost.
             add
             {
-                System.Action<ConnectStatus> action = OnConnectEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnConnectEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Combine(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnConnectEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> combined = (System.Action<ConnectStatus>)System.Delegate.Combine(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnConnectEvent, combined, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
             // Same compare-and-swap loop as add, using Remove; removing a handler that is not
             // attached leaves the list unchanged.
             remove
             {
-                System.Action<ConnectStatus> action = OnConnectEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnConnectEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Remove(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnConnectEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> remaining = (System.Action<ConnectStatus>)System.Delegate.Remove(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnConnectEvent, remaining, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
         }
         /// <summary>
@@ -146,27 +146,27 @@ namespace Prironor.Api.CmdApi.Impl
         {
             add
             {
-                System.Action<ConnectStatus> action = OnDisConnectEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnDisConnectEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Combine(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnDisConnectEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> combined = (System.Action<ConnectStatus>)System.Delegate.Combine(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnDisConnectEvent, combined, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
             remove
             {
-                System.Action<ConnectStatus> action = OnDisConnectEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnDisConnectEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Remove(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnDisConnectEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> remaining = (System.Action<ConnectStatus>)System.Delegate.Remove(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnDisConnectEvent, remaining, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
         }
         /// <summary>
@@ -176,27 +176,27 @@ namespace Prironor.Api.CmdApi.Impl
         {
             add
             {
-                System.Action<ConnectStatus> action = OnHeartCalledEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnHeartCalledEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Combine(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnHeartCalledEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> combined = (System.Action<ConnectStatus>)System.Delegate.Combine(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnHeartCalledEvent, combined, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
             remove
             {
-                System.Action<ConnectStatus> action = OnHeartCalledEvent;
-                System.Action<ConnectStatus> action2;
+                System.Action<ConnectStatus> observed = OnHeartCalledEvent;
+                System.Action<ConnectStatus> current;
                 do
                 {
-                    action2 = action;
-                    System.Action<ConnectStatus> value2 = (System.Action<ConnectStatus>)System.Delegate.Remove(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange(ref OnHeartCalledEvent, value2, action2);
+                    current = observed;
+                    System.Action<ConnectStatus> remaining = (System.Action<ConnectStatus>)System.Delegate.Remove(current, value);
+                    observed = System.Threading.Interlocked.CompareExchange(ref OnHeartCalledEvent, remaining, current);
                 }
-                while (action != action2);
+                while (observed != current);
             }
         }
 

@@ -194,49 +194,49 @@ namespace Prironor.Api.CmdApi.Impl
         /// <returns></returns>
         public override int ReqActionTradeCmd(ReqActionTradeCmdFeild req, Action<RspActionTradeCmdFeild, bool> callback)
         {
-            CSHSReqCmdActionField pReq_1 = new CSHSReqCmdActionField();
-            pReq_1.CmdID = req.CmdID;
-            pReq_1.OrderPrice = req.OrderPrice;
+            CSHSReqCmdActionField pCSHSReqCmdActionField = new CSHSReqCmdActionField();
+            pCSHSReqCmdActionField.CmdID = req.CmdID;
+            pCSHSReqCmdActionField.OrderPrice = req.OrderPrice;
             // OrderVolume is narrowed to int, the same as in ReqCreateTradeCmd.
-            pReq_1.OrderVolume = (int)req.OrderVolume;
+            pCSHSReqCmdActionField.OrderVolume = (int)req.OrderVolume;
             if (req.ExtraParamLen > 0 && req.ExtraParam != null)
             {
-                pReq_1.ExecuteExtraParamLen = req.ExtraParamLen;
+                pCSHSReqCmdActionField.ExecuteExtraParamLen = req.ExtraParamLen;
                 unsafe
                 {
                     fixed (byte* p = req.ExtraParam)
-                        pReq_1.SetExecuteParamByCopy(req.ExtraParamLen, p);
+                        pCSHSReqCmdActionField.SetExecuteParamByCopy(req.ExtraParamLen, p);
                 }
             }
             else
             {
                 unsafe
                 {
-                    pReq_1.SetExecuteParamByCopy(0, null);
+                    pCSHSReqCmdActionField.SetExecuteParamByCopy(0, null);
                 }
             }
             if (req.TriggerExtraParamLen > 0 && req.TriggerExtraParam != null)
             {
-                pReq_1.TriggerExtraParamLen = req.TriggerExtraParamLen;
+                pCSHSReqCmdActionField.TriggerExtraParamLen = req.TriggerExtraParamLen;
                 unsafe
                 {
                     fixed (byte* p = req.TriggerExtraParam)
-                        pReq_1.SetTriggerParamByCopy(req.TriggerExtraParamLen, p);
+                        pCSHSReqCmdActionField.SetTriggerParamByCopy(req.TriggerExtraParamLen, p);
                 }
             }
             else
             {
                 unsafe
                 {
-                    pReq_1.SetTriggerParamByCopy(0, null);
+                    pCSHSReqCmdActionField.SetTriggerParamByCopy(0, null);
                 }
             }
-            pReq_1.Remarks = req.Remark;
-            pReq_1.StrategyKey = req.StrategyKey;
-            pReq_1.StrategyInfo = req.StrategyInfo;
+            pCSHSReqCmdActionField.Remarks = req.Remark;
+            pCSHSReqCmdActionField.StrategyKey = req.StrategyKey;
+            pCSHSReqCmdActionField.StrategyInfo = req.StrategyInfo;
             int invokeId = _m_DelegateContainer.GetDlgID();
             _m_DelegateContainer.AddOnReceivedCallbackHandler(invokeId.ToString(), callback);
-            int iRet = cmdApi.ReqCmdAction(pReq_1, invokeId);
+            int iRet = cmdApi.ReqCmdAction(pCSHSReqCmdActionField, invokeId);
             return iRet;
         }
         /// <summary>
