@@ -112,8 +112,7 @@ namespace Prironor.Api.CmdApi.Impl
             // The callback is registered before the request is sent, so a reply that arrives
             // quickly still finds its handler.
             _m_DelegateContainer.AddOnReceivedCallbackHandler(invokeId.ToString(), callback);
-            int iRet = cmdApi.ReqUserLogin(pReqUserLogin, invokeId);
-            return iRet;
+            return cmdApi.ReqUserLogin(pReqUserLogin, invokeId);
         }
         /// <summary>
         /// 投顾指令录入
@@ -183,8 +182,7 @@ namespace Prironor.Api.CmdApi.Impl
             pConvertibleInsertReqField.StrategyKey = req.StrategyKey;
             int invokeId = _m_DelegateContainer.GetDlgID();
             _m_DelegateContainer.AddOnReceivedCallbackHandler(invokeId.ToString(), callback);
-            int iRet = cmdApi.ReqCmdInsert(pConvertibleInsertReqField, invokeId);
-            return iRet;
+            return cmdApi.ReqCmdInsert(pConvertibleInsertReqField, invokeId);
         }
         /// <summary>
         /// 可转债投顾组合指令撤销
@@ -236,8 +234,7 @@ namespace Prironor.Api.CmdApi.Impl
             pCSHSReqCmdActionField.StrategyInfo = req.StrategyInfo;
             int invokeId = _m_DelegateContainer.GetDlgID();
             _m_DelegateContainer.AddOnReceivedCallbackHandler(invokeId.ToString(), callback);
-            int iRet = cmdApi.ReqCmdAction(pCSHSReqCmdActionField, invokeId);
-            return iRet;
+            return cmdApi.ReqCmdAction(pCSHSReqCmdActionField, invokeId);
         }
         /// <summary>
         /// 可转债投顾组合指令状态操作
@@ -252,8 +249,7 @@ namespace Prironor.Api.CmdApi.Impl
             pCSHSReqCmdStatusActionField.CmdRunStatus = (sbyte)req.CmdRunStatus;
             int invokeId = _m_DelegateContainer.GetDlgID();
             _m_DelegateContainer.AddOnReceivedCallbackHandler(invokeId.ToString(), callback);
-            int iRet = cmdApi.ReqCmdStatusAction(pCSHSReqCmdStatusActionField, invokeId);
-            return iRet;
+            return cmdApi.ReqCmdStatusAction(pCSHSReqCmdStatusActionField, invokeId);
         }
         public override int ReqQryTradeCmd(ReqQryTradeCmdFeild req, Action<TradeCmd, bool> callback)
         {

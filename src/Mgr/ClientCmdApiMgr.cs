@@ -39,7 +39,7 @@ namespace Prironor.Api.CmdApi.Mgr
 
                 m_api.OnConnected -= OnRtnCmdConnected;
                 m_api.OnConnected += OnRtnCmdConnected;
-                m_api?.Init();
+                m_api.Init();
             }
             else
             {
