@@ -30,7 +30,7 @@ namespace Prironor.Api.CmdApi.Api
 		}
 
 		/// <summary>
-		/// Private, so only this class can read or invoke these lists; the shown code never raises
+		/// Private, so only this class can read or invoke these lists; this class never raises
 		/// them, and a derived class that overrides the events keeps its own storage.
 		/// </summary>
 		private Action<ConnectStatus> connected;
